@@ -102,8 +102,8 @@ namespace BoardSetting
         private const string						XML_MP_THUMB_FILE			= @"ImageFileThumbnail";
         private const string						XML_MP_ICON_FILE			= @"ImageFileIcon";
         // 署名用
-      	private const string            			PRIVATE_KEY					= @"YOUR_RSA_PRIVATE_KEY_XML";
-		private const string            			PUBLIC_KEY                  = @"<RSAKeyValue><Modulus>6+Y3AsKvHhMW8zWilsA5E9jQ311qDIxQaLDK9iwdaxpWzzhVe5kKY3ii6z9Z7JIIQdjZ5tL/3l42rTPxhi0uIR+kiUQl8oZZme1zc4JdTWd9hHlafuLoQ+vfH94uEJYeYDz9HGvfCuYFah53GKXzmD03loxngP2wTg7z65wlZCk=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+      	private const string            			PRIVATE_KEY					= @"<RSAKeyValue><Modulus>hPIKs+xK9+/fSG12UgP8B+NxuOYYZ8acLsaPy2XsdOFk/oV90ccG9hXmMUJlEbshFYpdU7leJc3Hzo7QjuxomjfBxoJuag0bWFbbbAh4ZBdFals4DRgpw2wFXf7V2ozmS/TltyYP92dYE1gJeskUJdLHXsWAzcnYiO6dsNkhpDU=</Modulus><Exponent>AQAB</Exponent><P>lHXYTMw74CBdd3MrB2SOTomhooszXP8q2Md3q5hfk1q/F93VwkGYFH3I2XCm8EiuiR9xHW3COccUPhawNBdbWw==</P><Q>5T8oB+aDqtPmMeMr/ZEuhiG/KnMleV8SgiMJq4AyQMQ4UlMcUFskP7BUU1LP8f2V/uEqHUBGNY3NfKfmdGJjrw==</Q><DP>CK/4r03INy5Nqd7AZtdYiHn/Tl6s68U2waaydwUcmqfVxNTDXHGwL4rIxQiVjDwEkpuXZ+xzUCQ5KAT13KZ9Pw==</DP><DQ>nZOj+IpCxxGQkYoNmuZIjHp15L/xalQnbLyY0QH1iP9Xl375X2LGr+CMlhm+RiCBEgnD4QdlOzqVnLHsfuOCkQ==</DQ><InverseQ>Qea+d5vE/QxHkaa0c5LvPwY+NReYsYrhDoF+1aIHJwfdQ6WdcNMFL2smOhmpjM/QKgVDJwmR9j9lG25F+NYvJg==</InverseQ><D>fb+HWhoF6zCrjRFkmj0Eld2Pgqm5qecVcbUE7AnTN9a+NXTExrivn/Kk0jEP8k6DA6Hllry+DZnwBTPWl2mLofYZlRZK7QPAvXFHcNHqMhTwKFurvxGA1aW2N8I9atzERfYQ+FvmYZlF1n+l8SjN0extxyW3KU7tOij5PQeKt10=</D></RSAKeyValue>";
+		private const string            			PUBLIC_KEY                  = @"<RSAKeyValue><Modulus>hPIKs+xK9+/fSG12UgP8B+NxuOYYZ8acLsaPy2XsdOFk/oV90ccG9hXmMUJlEbshFYpdU7leJc3Hzo7QjuxomjfBxoJuag0bWFbbbAh4ZBdFals4DRgpw2wFXf7V2ozmS/TltyYP92dYE1gJeskUJdLHXsWAzcnYiO6dsNkhpDU=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
         //SOLVIMEX限定機能 MS監査モードかどうか
         static Boolean isAuditMode;
         #endregion

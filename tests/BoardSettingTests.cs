@@ -12,10 +12,10 @@ namespace BoardSetting.Tests
 {
     public class BoardSettingTests : IDisposable
     {
-        // {0}: language, {1}: LaunchItem of the first area-A item, {2}: MarketPlace Height
+        // {0}: language, {1}: LaunchItem of the first area-A item, {2}: MarketPlace Height, {3}: extra SUM_INFO nodes
         const string Input = @"<BoardInput>
 <BordInfo><Publisher>Test</Publisher></BordInfo>
-<SUM_INFO><REV>2</REV><SUM_URL>http://localhost/Summary.xml</SUM_URL><DATA_URL>http://localhost/Board_{0}.zip</DATA_URL></SUM_INFO>
+<SUM_INFO><REV>2</REV><SUM_URL>http://localhost/Summary.xml</SUM_URL><DATA_URL>http://localhost/Board_{0}.zip</DATA_URL>{3}</SUM_INFO>
 <BackPanelName><BoardCaption>Caption {0}</BoardCaption><AreaAName>Start {0}</AreaAName><AreaBName>Center</AreaBName><AreaCName>Service</AreaCName><AreaDName>Featured</AreaDName></BackPanelName>
 <MarketPlace><URL>http://localhost/mp</URL><BoardName>Market</BoardName><Height>{2}</Height><Width>800</Width><ImageFileThumbnail>t.png</ImageFileThumbnail><ImageFileIcon>i.png</ImageFileIcon></MarketPlace>
 <AreaA><Content>First</Content><LaunchItem>{1}</LaunchItem><ToolTip>tip</ToolTip></AreaA>
@@ -45,7 +45,7 @@ namespace BoardSetting.Tests
             Directory.Delete(root, true);
         }
 
-        void AddLanguage(string lang, string mpHeight = "600")
+        void AddLanguage(string lang, string mpHeight = "600", string extraSummary = "")
         {
             string files = Path.Combine(App, lang, "files");
             Directory.CreateDirectory(files);
@@ -54,7 +54,7 @@ namespace BoardSetting.Tests
                 File.WriteAllText(Path.Combine(files, name), name);
             }
             string launch = Path.Combine(App, "BoardSetting.exe");
-            File.WriteAllText(Path.Combine(App, lang, "input.xml"), String.Format(Input, lang, launch, mpHeight));
+            File.WriteAllText(Path.Combine(App, lang, "input.xml"), String.Format(Input, lang, launch, mpHeight, extraSummary));
         }
 
         int Run(string option, string registry = null)
@@ -162,13 +162,15 @@ namespace BoardSetting.Tests
         }
 
         [Fact]
-        public void WebautoWritesSummaryAndDataZip()
+        public void WebautoWritesSummaryAndDataZipAndTheirSignatures()
         {
-            AddLanguage("en");
+            AddLanguage("en", extraSummary: "<SUM_URL_SIGN>http://localhost/Summary.xml.signed</SUM_URL_SIGN><DATA_URL_SIGN>http://localhost/Board_en.zip.signed</DATA_URL_SIGN>");
 
             Assert.Equal(0, Run("/webauto"));
 
             string web = Path.Combine(App, "web", "en");
+            Assert.True((bool)Call("checksignature", Path.Combine(web, "Summary.xml"), Path.Combine(web, "Summary.xml.signed")));
+            Assert.True((bool)Call("checksignature", Path.Combine(web, "Board_en.zip"), Path.Combine(web, "Board_en.zip.signed")));
             Assert.Equal("2", Text(LoadXml(Path.Combine(web, "Summary.xml")), "/SUM_INFO/REV"));
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(web, "Board_en.zip")))
             {
@@ -205,6 +207,20 @@ namespace BoardSetting.Tests
             Assert.Equal(new[] { "SolvimexGadgetInfo.xml", "my pic.png" },
                 Directory.GetFiles(target).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
             Assert.Equal("picture", File.ReadAllText(Path.Combine(target, "my pic.png")));
+        }
+
+        [Fact]
+        public void SignatureFailsOnceTheFileChanges()
+        {
+            string file = Path.Combine(root, "BoardData.zip");
+            string signature = file + ".signed";
+            File.WriteAllText(file, "board data");
+
+            Call("createSignFile", file, signature);
+            Assert.True((bool)Call("checksignature", file, signature));
+
+            File.WriteAllText(file, "board Data");
+            Assert.False((bool)Call("checksignature", file, signature));
         }
 
         [Fact]
