@@ -81,9 +81,14 @@ namespace BoardSetting.Tests
 
         XmlDocument Board(string lang)
         {
-            var board = new XmlDocument();
-            board.Load(Path.Combine(Installed, lang, "SolvimexGadgetInfo.xml"));
-            return board;
+            return LoadXml(Path.Combine(Installed, lang, "SolvimexGadgetInfo.xml"));
+        }
+
+        static XmlDocument LoadXml(string path)
+        {
+            var doc = new XmlDocument();
+            doc.Load(path);
+            return doc;
         }
 
         static string Text(XmlDocument doc, string xpath)
@@ -180,13 +185,6 @@ namespace BoardSetting.Tests
                 Assert.Contains("my pic.png", names);
                 Assert.DoesNotContain("Thumbs.db", names);
             }
-        }
-
-        static XmlDocument LoadXml(string path)
-        {
-            var doc = new XmlDocument();
-            doc.Load(path);
-            return doc;
         }
 
         [Fact]
