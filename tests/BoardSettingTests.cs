@@ -28,6 +28,7 @@ namespace BoardSetting.Tests
 
         readonly string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         string App { get { return Path.Combine(root, "app"); } }
+        string RegistryFolder { get { return Path.Combine(root, "registry"); } }
         string Installed { get { return Path.Combine(root, @"pf/SOLVIMEX/BulletinBoard/Gadgets/SolvimexGadgets"); } }
 
         public BoardSettingTests()
@@ -57,7 +58,7 @@ namespace BoardSetting.Tests
             File.WriteAllText(Path.Combine(App, lang, "input.xml"), String.Format(Input, lang, launch, mpHeight, extraSummary));
         }
 
-        int Run(string option, string registry = null)
+        int Run(string option)
         {
             var info = new ProcessStartInfo("mono", "BoardSetting.exe " + option)
             {
@@ -69,7 +70,7 @@ namespace BoardSetting.Tests
             info.EnvironmentVariables.Remove("DISPLAY");   // a dialog makes the run fail
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["ProgramFiles"] = Path.Combine(root, "pf");
-            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry ?? Path.Combine(root, "registry");
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = RegistryFolder;
             using (Process process = Process.Start(info))
             {
                 process.StandardOutput.ReadToEndAsync();
@@ -265,8 +266,7 @@ namespace BoardSetting.Tests
         [Fact]
         public void AuditModeComesFromBothRegistryValues()
         {
-            string registry = Path.Combine(root, "audit");
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryFolder);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SOLVIMEX\SolvimexImage"))
             {
                 key.SetValue("Standard", "1");
@@ -276,12 +276,12 @@ namespace BoardSetting.Tests
             state.Flush();
             AddLanguage("en", "");
 
-            Assert.Equal(0, Run("", registry));
+            Assert.Equal(0, Run(""));
             Assert.Null(Board("en").SelectSingleNode("//MarketPlace"));
 
             state.SetValue("ImageState", "IMAGE_STATE_COMPLETE");
             state.Close();
-            Assert.NotEqual(0, Run("", registry));   // the Market Place dialog opens, and there is no display
+            Assert.NotEqual(0, Run(""));   // the Market Place dialog opens, and there is no display
         }
     }
 }
