@@ -234,7 +234,7 @@ namespace BoardSetting
                 {
                     if (!(Directory.Exists(systemBulletinPath)))
                     {
-                        if (!(optionSelectFolder && optionWebLocal))
+                        if (!optionSelectFolder)
                         {
                             Console.WriteLine("SOLVIMEX Bulletin Board does not insatalled.");
                             return;
@@ -392,9 +392,12 @@ namespace BoardSetting
 					// コメントの追加
 					XmlNode	commentNode			= sourceXML.SelectSingleNode(INPUT_COMMENT);
 					StringBuilder commentStringBuild = new StringBuilder();
-					foreach (XmlNode node in commentNode)
+					if (commentNode != null)
 					{
-						commentStringBuild.Append(node.Name + "=" + node.InnerText + " ");
+						foreach (XmlNode node in commentNode)
+						{
+							commentStringBuild.Append(node.Name + "=" + node.InnerText + " ");
+						}
 					}
 					if (0 < commentStringBuild.Length)
 					{
@@ -535,7 +538,10 @@ namespace BoardSetting
                     XmlNode mpNode = sourceXML.SelectSingleNode("//" + XML_MP_CURRENT);
                     if (mpNode != null && mpNode.InnerText != "")
                     {
-                        setMPboard(mpNode, localBoard);
+                        if (!setMPboard(mpNode, localBoard))
+                        {
+                            return;
+                        }
                     }
 					// ポータル エリアA
 					XmlNodeList localPortalIcon = sourceXML.SelectNodes(INPUT_A_XPATH);
@@ -546,7 +552,7 @@ namespace BoardSetting
 						XmlElement gadgetItem = gadgetPortalIcon[index] as XmlElement;
                         try
                         {
-                            if (gadgetPortalIcon[index].Attributes != null)
+                            if (gadgetItem != null && gadgetPortalIcon[index].Attributes != null)
                             {
                                 XmlAttributeCollection itemAttributes = gadgetPortalIcon[index].Attributes;
                                 if (localPortalIcon_Child[XML_CONTENT] != null)	// エリアAの見出し(Content)設定があれば進む
@@ -1020,7 +1026,7 @@ namespace BoardSetting
 		public static void startZip(string folderPath, string zipFileName)
 		{
 			FileInfo[] fiAry = new DirectoryInfo(folderPath).GetFiles();
-			using (Package package = Package.Open(zipFileName))
+			using (Package package = Package.Open(zipFileName, FileMode.Create))
 			{
 				foreach (FileInfo fi in fiAry)
 				{
@@ -1095,8 +1101,7 @@ namespace BoardSetting
                     foreach (PackagePart part in package.GetParts())
                     {
                         Uri u = part.Uri;
-                        string exportPath = System.IO.Path.Combine(folderPath, System.IO.Path.GetFileName(u.ToString()));
-                        exportPath = HttpUtility.UrlDecode(exportPath);
+                        string exportPath = System.IO.Path.Combine(folderPath, Uri.UnescapeDataString(System.IO.Path.GetFileName(u.ToString())));
                         try
                         {
                             using (var fStream = new FileStream(exportPath, FileMode.Create))

@@ -168,6 +168,13 @@ namespace BoardSetting.Tests
         }
 
         [Fact]
+        public void WebNeedsNoInstalledBoard()
+        {
+            Directory.Delete(Installed, true);
+            Assert.NotEqual(0, Run("/web"));   // the input.xml dialog opens, and there is no display
+        }
+
+        [Fact]
         public void WebautoWritesSummaryAndDataZipAndTheirSignatures()
         {
             AddLanguage("en", extraSummary: "<SUM_URL_SIGN>http://localhost/Summary.xml.signed</SUM_URL_SIGN><DATA_URL_SIGN>http://localhost/Board_en.zip.signed</DATA_URL_SIGN>");
@@ -195,17 +202,18 @@ namespace BoardSetting.Tests
             string target = Path.Combine(root, "target");
             Directory.CreateDirectory(source);
             Directory.CreateDirectory(target);
-            File.WriteAllText(Path.Combine(source, "my pic.png"), "picture");
+            File.WriteAllText(Path.Combine(source, "my pic+1.png"), "picture");
             File.WriteAllText(Path.Combine(source, "SolvimexGadgetInfo.xml"), "<Gadgets />");
             File.WriteAllText(Path.Combine(source, "Thumbs.db"), "cache");
             string zip = Path.Combine(root, "BoardData.zip");
 
             Program.startZip(source, zip);
+            Program.startZip(source, zip);   // an earlier ZIP is replaced
             Program.startUnZip(target, zip);
 
-            Assert.Equal(new[] { "SolvimexGadgetInfo.xml", "my pic.png" },
+            Assert.Equal(new[] { "SolvimexGadgetInfo.xml", "my pic+1.png" },
                 Directory.GetFiles(target).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
-            Assert.Equal("picture", File.ReadAllText(Path.Combine(target, "my pic.png")));
+            Assert.Equal("picture", File.ReadAllText(Path.Combine(target, "my pic+1.png")));
         }
 
         [Fact]
@@ -276,8 +284,8 @@ namespace BoardSetting.Tests
             state.Flush();
             AddLanguage("en", "");
 
-            Assert.Equal(0, Run(""));
-            Assert.Null(Board("en").SelectSingleNode("//MarketPlace"));
+            Assert.Equal(0, Run(""));   // the run stops without the Market Place dialog
+            Assert.False(File.Exists(Path.Combine(Installed, "en", "SolvimexGadgetInfo.xml")));
 
             state.SetValue("ImageState", "IMAGE_STATE_COMPLETE");
             state.Close();
