@@ -221,13 +221,13 @@ namespace BoardSetting
                     return;
                 }
 
-                string logFilePath = System.Windows.Forms.Application.StartupPath;
+                string startupPath = System.Windows.Forms.Application.StartupPath;
 
                 string systemBulletinPath = System.Environment.ExpandEnvironmentVariables(@BULLETIN_MUI_PATH);
 
                 if (optionWebLocal)
                 {
-                    systemBulletinPath = Path.Combine(logFilePath, "web");
+                    systemBulletinPath = Path.Combine(startupPath, "web");
                     Directory.CreateDirectory(systemBulletinPath);
                 }
                 else
@@ -241,15 +241,15 @@ namespace BoardSetting
                         }
                         else
                         {
-                            systemBulletinPath = logFilePath;
+                            systemBulletinPath = startupPath;
                         }
                     }
                 }
-                var sourceTemplateFilenName = "";
-                if (File.Exists(Path.Combine(logFilePath, FILENAME_TEMPLATE_XML)))
+                var sourceTemplateFileName = "";
+                if (File.Exists(Path.Combine(startupPath, FILENAME_TEMPLATE_XML)))
                 {
-                    sourceTemplateFilenName = Path.Combine(logFilePath, FILENAME_TEMPLATE_XML);
-                    var templateFile = new FileInfo(sourceTemplateFilenName);
+                    sourceTemplateFileName = Path.Combine(startupPath, FILENAME_TEMPLATE_XML);
+                    var templateFile = new FileInfo(sourceTemplateFileName);
                 }
                 else
                 {
@@ -259,9 +259,9 @@ namespace BoardSetting
 
                 DirectoryInfo folder;
                 DirectoryInfo[] folders;
-                var sourceFilenName = "";
+                var sourceFileName = "";
                 var selectFolder = "";
-                var summaryFilenName = "";
+                var summaryFileName = "";
 
                 if (optionSelectFolder)
                 {
@@ -277,8 +277,8 @@ namespace BoardSetting
                         openSourceDialog.RestoreDirectory = true;
                         if (openSourceDialog.ShowDialog(winForm) == DialogResult.OK)
                         {
-                            sourceFilenName = openSourceDialog.FileName;
-                            if (FILENAME_SOURCE_XML != Path.GetFileName(sourceFilenName))
+                            sourceFileName = openSourceDialog.FileName;
+                            if (FILENAME_SOURCE_XML != Path.GetFileName(sourceFileName))
                             {
                                 System.Windows.Forms.MessageBox.Show("The file name is wrong");
                                 return;
@@ -306,8 +306,8 @@ namespace BoardSetting
                         saveDialog.Title = "Select the preservation destination of summary.xml and data ZIP file.";
                         if (saveDialog.ShowDialog(winForm) == DialogResult.OK)
                         {
-                            summaryFilenName = saveDialog.FileName;
-                            var summaryPath = Path.GetDirectoryName(summaryFilenName);
+                            summaryFileName = saveDialog.FileName;
+                            var summaryPath = Path.GetDirectoryName(summaryFileName);
                         }
                         else
                         {
@@ -315,38 +315,38 @@ namespace BoardSetting
                         }
                     }
 
-                    folder = new DirectoryInfo(Path.GetDirectoryName(sourceFilenName));
+                    folder = new DirectoryInfo(Path.GetDirectoryName(sourceFileName));
                     folders = new DirectoryInfo[] { folder };
                 }
                 else
                 {
-                    folder = new DirectoryInfo(logFilePath);
+                    folder = new DirectoryInfo(startupPath);
                     folders = folder.GetDirectories();
                 }
 
-				foreach (DirectoryInfo dic in folders)
+				foreach (DirectoryInfo languageFolder in folders)
 				{
-					string logOutputPath = dic.FullName;
-					string friendsIconPath = "";
+					string languageFolderPath = languageFolder.FullName;
+					string summarySignFilePath = "";
 					string imageFilePath = "";
-					string surmmaryOutputFilePath = "BoardData.zip";
+					string dataZipFileName = "BoardData.zip";
 					string inputFilePath = "";
-					string xmlDataFilePath = "";
+					string dataFilePath = "";
 					string dataSignFilePath = "";
                     bool okSummary = true;
 					if (optionSelectFolder)
 					{
-						inputFilePath = sourceFilenName;
+						inputFilePath = sourceFileName;
 						imageFilePath = selectFolder;
 					}
 					else
 					{
-						if (!(File.Exists(Path.Combine(logOutputPath, FILENAME_SOURCE_XML))))
+						if (!(File.Exists(Path.Combine(languageFolderPath, FILENAME_SOURCE_XML))))
 						{
 							continue;
 						}
-						inputFilePath = Path.Combine(logOutputPath, FILENAME_SOURCE_XML);
-						imageFilePath = Path.Combine(logOutputPath, PICTURE_DIR);
+						inputFilePath = Path.Combine(languageFolderPath, FILENAME_SOURCE_XML);
+						imageFilePath = Path.Combine(languageFolderPath, PICTURE_DIR);
 					}
 					string outputPath = "";
 					string boardDataOutputPath = "";
@@ -359,16 +359,16 @@ namespace BoardSetting
 					}
                     else if (optionWebLocal)
                     {
-                        boardDataOutputPath = Path.Combine(systemBulletinPath, dic.Name);
+                        boardDataOutputPath = Path.Combine(systemBulletinPath, languageFolder.Name);
                         Directory.CreateDirectory(boardDataOutputPath);
                         string outTemp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                         DirectoryInfo outTempInfo = Directory.CreateDirectory(outTemp);
                         outputPath = outTempInfo.FullName;
-                        summaryFilenName = Path.Combine(boardDataOutputPath, FILENAME_SUMMARY_XML);
+                        summaryFileName = Path.Combine(boardDataOutputPath, FILENAME_SUMMARY_XML);
                     }
 					else
 					{
-						outputPath = Path.Combine(systemBulletinPath, dic.Name);
+						outputPath = Path.Combine(systemBulletinPath, languageFolder.Name);
 						if (!directoryCheck(outputPath))
 						{
 							return;
@@ -388,7 +388,7 @@ namespace BoardSetting
                         return;
                     }
 					// 雛形を開く
-					localBoard.Load(sourceTemplateFilenName);
+					localBoard.Load(sourceTemplateFileName);
 					// コメントの追加
 					XmlNode	commentNode			= sourceXML.SelectSingleNode(INPUT_COMMENT);
 					StringBuilder commentStringBuild = new StringBuilder();
@@ -412,7 +412,7 @@ namespace BoardSetting
                         {
                             XmlNode revxml = summaryNode.SelectSingleNode(SUM_REV);
                             XmlNode urlxml = summaryNode.SelectSingleNode(SUM_URL);
-                            xmlDataFilePath = "";
+                            dataFilePath = "";
 
                             if ((revxml != null) && (urlxml != null))
                             {
@@ -423,8 +423,8 @@ namespace BoardSetting
                                 appendElement(summaryXML, root, revxml, SUM_REV);
                                 appendElement(summaryXML, root, urlxml, SUM_URL);
                                 // Optional
-                                xmlDataFilePath = appendElement(summaryXML, root, summaryNode.SelectSingleNode(SUM_DATA), SUM_DATA);
-                                friendsIconPath = appendElement(summaryXML, root, summaryNode.SelectSingleNode(SUM_URL_SIGN), SUM_URL_SIGN);
+                                dataFilePath = appendElement(summaryXML, root, summaryNode.SelectSingleNode(SUM_DATA), SUM_DATA);
+                                summarySignFilePath = appendElement(summaryXML, root, summaryNode.SelectSingleNode(SUM_URL_SIGN), SUM_URL_SIGN);
                                 dataSignFilePath = appendElement(summaryXML, root, summaryNode.SelectSingleNode(SUM_DATA_SIGN), SUM_DATA_SIGN);
                                 // UPDATECONTROL
                                 XmlNode updateControlNode = sourceXML.SelectSingleNode("//" + SUM_UPDATECONTROL_ROOT);
@@ -445,11 +445,11 @@ namespace BoardSetting
                                 }
                                 if (optionSelectFolder || optionWebLocal)
                                 {
-                                    if (!string.IsNullOrEmpty(xmlDataFilePath))
+                                    if (!string.IsNullOrEmpty(dataFilePath))
                                     {
-                                        surmmaryOutputFilePath = Path.GetFileName(xmlDataFilePath);
+                                        dataZipFileName = Path.GetFileName(dataFilePath);
                                     }
-                                    summaryXML.Save(summaryFilenName);
+                                    summaryXML.Save(summaryFileName);
                                 }
                                 else
                                 {
@@ -457,13 +457,13 @@ namespace BoardSetting
                                     summaryXML.Save(Path.Combine(outputPath, FILENAME_SUMMARY_XML));
                                 }
 
-                                if (!string.IsNullOrEmpty(friendsIconPath))
+                                if (!string.IsNullOrEmpty(summarySignFilePath))
                                 {
-                                    string outputSignedName = Path.GetFileName(friendsIconPath);
+                                    string outputSignedName = Path.GetFileName(summarySignFilePath);
                                     if (optionSelectFolder || optionWebLocal)
                                     {
-                                        var summaryPath = Path.GetDirectoryName(summaryFilenName);
-                                        createSignFile(summaryFilenName, Path.Combine(summaryPath, outputSignedName));
+                                        var summaryPath = Path.GetDirectoryName(summaryFileName);
+                                        createSignFile(summaryFileName, Path.Combine(summaryPath, outputSignedName));
                                     }
                                     else
                                     {
@@ -475,7 +475,7 @@ namespace BoardSetting
                             else if (optionSelectFolder)
                             {
                                 //システムにおける情報がない
-                                DialogResult res = MessageBox.Show("The information for Summary.xml is missing in Input.xml.\n" + Path.GetFileName(summaryFilenName) + " is not Created.", "Coution", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Warning, System.Windows.Forms.MessageBoxDefaultButton.Button2, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly);
+                                DialogResult res = MessageBox.Show("The information for Summary.xml is missing in Input.xml.\n" + Path.GetFileName(summaryFileName) + " is not Created.", "Coution", System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Warning, System.Windows.Forms.MessageBoxDefaultButton.Button2, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly);
                                 if (res == DialogResult.Cancel)
                                 {
                                     //キャンセル以外なら何もしない
@@ -493,8 +493,8 @@ namespace BoardSetting
 
 					if (optionNotScheduled)
 					{
-						XmlNodeList nodelulList = sourceXML.SelectNodes(INPUT_LOUNCH_XPATH);
-						foreach (XmlNode node in nodelulList)
+						XmlNodeList launchItemList = sourceXML.SelectNodes(INPUT_LOUNCH_XPATH);
+						foreach (XmlNode node in launchItemList)
 						{
 							string targetString = System.Environment.ExpandEnvironmentVariables(node.InnerText);
 							if ((Path.GetPathRoot(targetString) != "") && (!(File.Exists(targetString))))
@@ -544,27 +544,27 @@ namespace BoardSetting
                         }
                     }
 					// ポータル エリアA
-					XmlNodeList localPortalIcon = sourceXML.SelectNodes(INPUT_A_XPATH);
-					XmlNodeList gadgetPortalIcon = localBoard.SelectNodes(TARGET_A_XPATH);
-					for (int index = 0; index < localPortalIcon.Count; ++index)
+					XmlNodeList sourcePortalIcons = sourceXML.SelectNodes(INPUT_A_XPATH);
+					XmlNodeList targetPortalIcons = localBoard.SelectNodes(TARGET_A_XPATH);
+					for (int index = 0; index < sourcePortalIcons.Count; ++index)
 					{
-						XmlNode localPortalIcon_Child = localPortalIcon[index];
-						XmlElement gadgetItem = gadgetPortalIcon[index] as XmlElement;
+						XmlNode sourcePortalIcon = sourcePortalIcons[index];
+						XmlElement gadgetItem = targetPortalIcons[index] as XmlElement;
                         try
                         {
-                            if (gadgetItem != null && gadgetPortalIcon[index].Attributes != null)
+                            if (gadgetItem != null && targetPortalIcons[index].Attributes != null)
                             {
-                                XmlAttributeCollection itemAttributes = gadgetPortalIcon[index].Attributes;
-                                if (localPortalIcon_Child[XML_CONTENT] != null)	// エリアAの見出し(Content)設定があれば進む
+                                XmlAttributeCollection itemAttributes = targetPortalIcons[index].Attributes;
+                                if (sourcePortalIcon[XML_CONTENT] != null)	// エリアAの見出し(Content)設定があれば進む
                                 {
                                     XmlNode contentNode;
-                                    contentNode = localBoard.CreateTextNode(localPortalIcon_Child[XML_CONTENT].InnerText);
+                                    contentNode = localBoard.CreateTextNode(sourcePortalIcon[XML_CONTENT].InnerText);
                                     gadgetItem.AppendChild(contentNode);
-                                    XmlNode launch32Item = localPortalIcon_Child.SelectSingleNode(XML_LAUNCH32);
-                                    XmlNode launch64Item = localPortalIcon_Child.SelectSingleNode(XML_LAUNCH64);
-                                    XmlNode parameters32Item = localPortalIcon_Child.SelectSingleNode(XML_PARAMETERS32);
-                                    XmlNode parameters64Item = localPortalIcon_Child.SelectSingleNode(XML_PARAMETERS64);
-                                    XmlNode toolTipItem = localPortalIcon_Child.SelectSingleNode(XML_TOOLTIP);
+                                    XmlNode launch32Item = sourcePortalIcon.SelectSingleNode(XML_LAUNCH32);
+                                    XmlNode launch64Item = sourcePortalIcon.SelectSingleNode(XML_LAUNCH64);
+                                    XmlNode parameters32Item = sourcePortalIcon.SelectSingleNode(XML_PARAMETERS32);
+                                    XmlNode parameters64Item = sourcePortalIcon.SelectSingleNode(XML_PARAMETERS64);
+                                    XmlNode toolTipItem = sourcePortalIcon.SelectSingleNode(XML_TOOLTIP);
                                     if (launch32Item != null)
                                     {
                                         itemAttributes[XML_LAUNCH32].Value = replaceExchar(launch32Item.InnerText);
@@ -601,13 +601,13 @@ namespace BoardSetting
 					}
 
 					// エリア Aの余計なゲットイングスターテッドを消す
-					for (int index = 0; index < gadgetPortalIcon.Count; ++index)
+					for (int index = 0; index < targetPortalIcons.Count; ++index)
 					{
-						XmlAttributeCollection elm = gadgetPortalIcon[index].Attributes;
+						XmlAttributeCollection elm = targetPortalIcons[index].Attributes;
 						if (elm[1].InnerText == "")
 						{
-							XmlNode parent = gadgetPortalIcon[index].ParentNode;
-							parent.RemoveChild(gadgetPortalIcon[index]);
+							XmlNode parent = targetPortalIcons[index].ParentNode;
+							parent.RemoveChild(targetPortalIcons[index]);
 						}
 					}
 
@@ -637,21 +637,21 @@ namespace BoardSetting
 					{
 						try
 						{
-							string opfNamePath = Path.GetDirectoryName(summaryFilenName);
-							string opfnmae = Path.Combine(opfNamePath, surmmaryOutputFilePath);
+							string summaryFolderPath = Path.GetDirectoryName(summaryFileName);
+							string dataZipFilePath = Path.Combine(summaryFolderPath, dataZipFileName);
                             string summaryMessage = "";
                             if (okSummary)
                             {
-                                summaryMessage = summaryFilenName;
+                                summaryMessage = summaryFileName;
                             }
-							startZip(outputPath, opfnmae);
+							startZip(outputPath, dataZipFilePath);
 							if (!string.IsNullOrEmpty(dataSignFilePath))
 							{
 								string outputSignedName = Path.GetFileName(dataSignFilePath);
-								createSignFile(opfnmae, Path.Combine(opfNamePath, outputSignedName));
+								createSignFile(dataZipFilePath, Path.Combine(summaryFolderPath, outputSignedName));
 							}
 							Directory.Delete(outputPath, true);
-                            MessageBox.Show("SUCCESS:\n" + summaryMessage + "\n" + opfNamePath, "SUCCESS", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly);
+                            MessageBox.Show("SUCCESS:\n" + summaryMessage + "\n" + summaryFolderPath, "SUCCESS", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly);
 						}
 						catch (Exception ex)
 						{
@@ -663,7 +663,7 @@ namespace BoardSetting
                     {
                         try
                         {
-                            string boardDatFilePath = Path.Combine(boardDataOutputPath, surmmaryOutputFilePath);
+                            string boardDatFilePath = Path.Combine(boardDataOutputPath, dataZipFileName);
                             if (File.Exists(boardDatFilePath))
                             {
                                 File.Delete(boardDatFilePath);
