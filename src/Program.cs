@@ -1336,9 +1336,9 @@ namespace BoardSetting
                 MessageBox.Show("The information on the SOLVIMEX Market Place is insufficient.\n\n" + detail + "\n\nThis processing is stopped.", "ERROR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
         }
-        private static bool setMPboard(XmlNode mpNode, XmlDocument CsourceXML)
+        private static bool setMPboard(XmlNode mpNode, XmlDocument localBoard)
         {
-            XmlNode urlDate = mpNode.SelectSingleNode(XML_MP_URL);
+            XmlNode url = mpNode.SelectSingleNode(XML_MP_URL);
             XmlNode boardName = mpNode.SelectSingleNode(XML_MP_BOARDNAME);
             XmlNode height = mpNode.SelectSingleNode(XML_MP_HEIGHT);
             XmlNode width = mpNode.SelectSingleNode(XML_MP_WIDTH);
@@ -1355,7 +1355,7 @@ namespace BoardSetting
                 showMPboardError("Icon of The Market Place board button cell is blank.");
                 return false;
             }
-            if (urlDate == null || urlDate.InnerText == "")
+            if (url == null || url.InnerText == "")
             {
                 showMPboardError("URL of The Market Place cell is blank.");
                 return false;
@@ -1398,28 +1398,28 @@ namespace BoardSetting
             }
 
             // ここでDOM処理
-            XmlNode marketPlaceRoot = CsourceXML.SelectSingleNode(@"//"+XML_MP_CURRENT);
+            XmlNode marketPlaceRoot = localBoard.SelectSingleNode(@"//"+XML_MP_CURRENT);
             if (marketPlaceRoot == null)
             {
-                XmlElement marketPlaceElement = CsourceXML.CreateElement(XML_MP_CURRENT);
-                marketPlaceRoot = CsourceXML.DocumentElement.AppendChild(marketPlaceElement);
+                XmlElement marketPlaceElement = localBoard.CreateElement(XML_MP_CURRENT);
+                marketPlaceRoot = localBoard.DocumentElement.AppendChild(marketPlaceElement);
             }
-            XmlNode urlNodeTag = CsourceXML.CreateNode("element", XML_MP_URL, CsourceXML.NamespaceURI);
-            urlNodeTag.InnerText = urlDate.InnerText;
+            XmlNode urlNodeTag = localBoard.CreateNode("element", XML_MP_URL, localBoard.NamespaceURI);
+            urlNodeTag.InnerText = url.InnerText;
             marketPlaceRoot.AppendChild(urlNodeTag);
-            XmlNode boardNodeTag = CsourceXML.CreateNode("element", XML_MP_BOARDNAME, CsourceXML.NamespaceURI);
+            XmlNode boardNodeTag = localBoard.CreateNode("element", XML_MP_BOARDNAME, localBoard.NamespaceURI);
             boardNodeTag.InnerText = boardName.InnerText;
             marketPlaceRoot.AppendChild(boardNodeTag);
-            XmlNode heightNodeTag = CsourceXML.CreateNode("element", XML_MP_HEIGHT, CsourceXML.NamespaceURI);
+            XmlNode heightNodeTag = localBoard.CreateNode("element", XML_MP_HEIGHT, localBoard.NamespaceURI);
             heightNodeTag.InnerText = height.InnerText;
             marketPlaceRoot.AppendChild(heightNodeTag);
-            XmlNode widthNodeTag = CsourceXML.CreateNode("element", XML_MP_WIDTH, CsourceXML.NamespaceURI);
+            XmlNode widthNodeTag = localBoard.CreateNode("element", XML_MP_WIDTH, localBoard.NamespaceURI);
             widthNodeTag.InnerText = width.InnerText;
             marketPlaceRoot.AppendChild(widthNodeTag);
-            XmlNode thumnailTag = CsourceXML.CreateNode("element", XML_MP_THUMB_FILE, CsourceXML.NamespaceURI);
+            XmlNode thumnailTag = localBoard.CreateNode("element", XML_MP_THUMB_FILE, localBoard.NamespaceURI);
             thumnailTag.InnerText = thumbnail.InnerText;
             marketPlaceRoot.AppendChild(thumnailTag);
-            XmlNode iconTag = CsourceXML.CreateNode("element", XML_MP_ICON_FILE, CsourceXML.NamespaceURI);
+            XmlNode iconTag = localBoard.CreateNode("element", XML_MP_ICON_FILE, localBoard.NamespaceURI);
             iconTag.InnerText = boardIcon.InnerText;
             marketPlaceRoot.AppendChild(iconTag);
 
@@ -1430,7 +1430,7 @@ namespace BoardSetting
 			bool is_valid = false;
 			try
 			{
-				byte[] hash_value;
+				byte[] signature;
 				using (StreamReader sr = new StreamReader(signPath))
 				{
 					string buf = sr.ReadToEnd();
@@ -1438,7 +1438,7 @@ namespace BoardSetting
 					{
 						sr.Close();
 					}
-					hash_value = System.Convert.FromBase64String(buf);
+					signature = System.Convert.FromBase64String(buf);
 				}
 				byte[] hashed;
 				using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
@@ -1451,7 +1451,7 @@ namespace BoardSetting
 				RSAKey.FromXmlString(PUBLIC_KEY);
 				RSAPKCS1SignatureDeformatter sigFormatter = new RSAPKCS1SignatureDeformatter(RSAKey);
 				sigFormatter.SetHashAlgorithm("MD5");
-				is_valid = sigFormatter.VerifySignature(hashed, hash_value);
+				is_valid = sigFormatter.VerifySignature(hashed, signature);
 				return is_valid;
 			}
 			catch
