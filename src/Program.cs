@@ -1188,37 +1188,37 @@ namespace BoardSetting
 								break;
 							case XML_CONTENT:
 								{
-									XmlNode nrootIcon = iconElement.AppendChild(targetXML.CreateElement(child.Name));
-									nrootIcon.InnerText = child.InnerText;
+									XmlNode rootContent = iconElement.AppendChild(targetXML.CreateElement(child.Name));
+									rootContent.InnerText = child.InnerText;
 								}
 								break;
 							case XML_LAUNCH32:
 								{
-									XmlNode rootIcon = iconElement.AppendChild(targetXML.CreateElement(child.Name));
-									rootIcon.InnerText = replaceExchar(child.InnerText);
+									XmlNode rootLaunch = iconElement.AppendChild(targetXML.CreateElement(child.Name));
+									rootLaunch.InnerText = replaceExchar(child.InnerText);
 								}
 								break;
 							case XML_PARAMETERS32:
 								{
-									XmlNode rootIcon = iconElement.AppendChild(targetXML.CreateElement(child.Name));
+									XmlNode rootParameters = iconElement.AppendChild(targetXML.CreateElement(child.Name));
 									if ((child.InnerText != "n/a") && (child.InnerText != "N/A"))
 									{
-										rootIcon.InnerText = child.InnerText;
+										rootParameters.InnerText = child.InnerText;
 									}
 								}
 								break;
 							case XML_LAUNCH64:
 								{
-									XmlNode nrootIcon = iconElement.AppendChild(targetXML.CreateElement(child.Name));
-									nrootIcon.InnerText = replaceExchar(child.InnerText);
+									XmlNode rootLaunch64 = iconElement.AppendChild(targetXML.CreateElement(child.Name));
+									rootLaunch64.InnerText = replaceExchar(child.InnerText);
 								}
 								break;
 							case XML_PARAMETERS64:
 								{
-									XmlNode prootIcon = iconElement.AppendChild(targetXML.CreateElement(child.Name));
+									XmlNode rootParameters64 = iconElement.AppendChild(targetXML.CreateElement(child.Name));
 									if ((child.InnerText != "n/a") && (child.InnerText != "N/A"))
 									{
-										prootIcon.InnerText = child.InnerText;
+										rootParameters64.InnerText = child.InnerText;
 									}
 								}
 								break;
@@ -1282,14 +1282,14 @@ namespace BoardSetting
 						XmlNode backgroundNode = iconElement.AppendChild(targetXML.CreateElement("Background"));
 						backgroundNode.InnerText = "false";
 						{
-							XmlNode rootIcon64 = iconElement.SelectSingleNode(XML_LAUNCH64);
-							if (rootIcon64 == null)
+							XmlNode rootLaunch64 = iconElement.SelectSingleNode(XML_LAUNCH64);
+							if (rootLaunch64 == null)
 							{
 								iconElement.AppendChild(targetXML.CreateElement(XML_LAUNCH64));
 							}
 							{
-								XmlNode rootImage = iconElement.SelectSingleNode("Type");
-								if ((rootImage == null) && (ClassNameA != null))
+								XmlNode rootType = iconElement.SelectSingleNode("Type");
+								if ((rootType == null) && (ClassNameA != null))
 								{
 									XmlNode rootclass = iconElement.AppendChild(targetXML.CreateElement("Type"));
 									rootclass.InnerText = ClassNameA;
