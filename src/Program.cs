@@ -116,25 +116,25 @@ namespace BoardSetting
             try
             {
                 CultureInfo ci = new CultureInfo("en-US");
-                RegistryKey rKey1 = Registry.LocalMachine.OpenSubKey(SOLVIMEX_IMAGE_REGPATH);
-                String keyValue1 = (String)rKey1.GetValue(SOLVIMEX_IMAGE_REGKEY);
-                rKey1.Close();
-                RegistryKey rKey2 = Registry.LocalMachine.OpenSubKey(IMAGE_STATE_REGPATH);
-                String keyValue2 = (String)rKey2.GetValue(IMAGE_STATE_REGKEY);
-                rKey2.Close();
-                Boolean first = false;
-                Boolean second = false;
-                if (String.Compare(SOLVIMEX_IMAGE_REGVALUE, keyValue1, true, ci) == 0)
+                RegistryKey solvimexImageKey = Registry.LocalMachine.OpenSubKey(SOLVIMEX_IMAGE_REGPATH);
+                String solvimexImageValue = (String)solvimexImageKey.GetValue(SOLVIMEX_IMAGE_REGKEY);
+                solvimexImageKey.Close();
+                RegistryKey imageStateKey = Registry.LocalMachine.OpenSubKey(IMAGE_STATE_REGPATH);
+                String imageStateValue = (String)imageStateKey.GetValue(IMAGE_STATE_REGKEY);
+                imageStateKey.Close();
+                Boolean isSolvimexImage = false;
+                Boolean isAuditState = false;
+                if (String.Compare(SOLVIMEX_IMAGE_REGVALUE, solvimexImageValue, true, ci) == 0)
                 {
-                    first = true;
+                    isSolvimexImage = true;
                 }
-                if (String.Compare(IMAGE_STATE_REGVALUE, keyValue2, true, ci) == 0)
+                if (String.Compare(IMAGE_STATE_REGVALUE, imageStateValue, true, ci) == 0)
                 {
-                    second = true;
+                    isAuditState = true;
                 }
-                if (first)
+                if (isSolvimexImage)
                 {
-                    if (second)
+                    if (isAuditState)
                     {
                         isAuditMode = true;
                     }
