@@ -156,8 +156,7 @@ namespace BoardSetting
                 bool optionHelp = false;
                 bool optionFileSign = false;
                 bool optionVerifyFile = false;
-				int	wocnt = Array.IndexOf(arg, "/wo");
-				if (0 <= wocnt)
+				if (0 <= Array.IndexOf(arg, "/wo"))
 				{
 					optionNotScheduled = true;
 				}
@@ -249,7 +248,6 @@ namespace BoardSetting
                 if (File.Exists(Path.Combine(startupPath, FILENAME_TEMPLATE_XML)))
                 {
                     sourceTemplateFileName = Path.Combine(startupPath, FILENAME_TEMPLATE_XML);
-                    var templateFile = new FileInfo(sourceTemplateFileName);
                 }
                 else
                 {
@@ -307,7 +305,6 @@ namespace BoardSetting
                         if (saveDialog.ShowDialog(winForm) == DialogResult.OK)
                         {
                             summaryFileName = saveDialog.FileName;
-                            var summaryPath = Path.GetDirectoryName(summaryFileName);
                         }
                         else
                         {
@@ -506,7 +503,6 @@ namespace BoardSetting
 						}
 					}
 
-					XmlNodeList imageFileList = sourceXML.SelectNodes(INPUT_IMAGEFILE_XPATH);
 					// 背景画像ファイルをディレクトリにコピーする
 					if (Directory.Exists(imageFilePath))
 					{
@@ -626,7 +622,7 @@ namespace BoardSetting
 					{
 						if (item.InnerText == "")
 						{
-							XmlElement parent = item.ParentNode as XmlElement;
+							XmlNode parent = item.ParentNode;
 							parent.RemoveChild(item);
 						}
 					}
@@ -748,7 +744,7 @@ namespace BoardSetting
                     try
                     {
                         createSignFile(sourceFilePath, singnFilePath);
-                        MessageBox.Show("SUCCESS:" + (singnFilePath), "SUCCESS");
+                        MessageBox.Show("SUCCESS:" + singnFilePath, "SUCCESS");
                     }
                     catch (Exception ex)
                     {
@@ -1094,7 +1090,7 @@ namespace BoardSetting
 
         public static void startUnZip(string folderPath, string zipFileName)
         {
-            if (File.Exists(zipFileName) == true)
+            if (File.Exists(zipFileName))
             {
                 using (Package package = Package.Open(zipFileName))
                 {
