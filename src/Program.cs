@@ -599,8 +599,8 @@ namespace BoardSetting
 					// エリア Aの余計なゲットイングスターテッドを消す
 					for (int index = 0; index < targetPortalIcons.Count; ++index)
 					{
-						XmlAttributeCollection elm = targetPortalIcons[index].Attributes;
-						if (elm[1].InnerText == "")
+						XmlAttributeCollection itemAttributes = targetPortalIcons[index].Attributes;
+						if (itemAttributes[1].InnerText == "")
 						{
 							XmlNode parent = targetPortalIcons[index].ParentNode;
 							parent.RemoveChild(targetPortalIcons[index]);
@@ -689,21 +689,21 @@ namespace BoardSetting
         }
         public static string appendElement(XmlDocument summaryXML, XmlElement root, XmlNode childNode, string tagName)
         {
-            string onlySummary = "";
+            string innerText = "";
             try
             {
                 root.AppendChild(summaryXML.CreateElement(tagName));
                 if (childNode != null)
                 {
                     root[tagName].InnerText = childNode.InnerText;
-                    onlySummary = childNode.InnerText;
+                    innerText = childNode.InnerText;
                 }
             }
             catch
             {
-                onlySummary = "";
+                innerText = "";
             }
-            return onlySummary;
+            return innerText;
         }
         public static void signFile()
         {
@@ -1445,9 +1445,9 @@ namespace BoardSetting
 
 				RSACryptoServiceProvider RSAKey = new RSACryptoServiceProvider();
 				RSAKey.FromXmlString(PUBLIC_KEY);
-				RSAPKCS1SignatureDeformatter sigFormatter = new RSAPKCS1SignatureDeformatter(RSAKey);
-				sigFormatter.SetHashAlgorithm("MD5");
-				is_valid = sigFormatter.VerifySignature(hashed, signature);
+				RSAPKCS1SignatureDeformatter sigDeformatter = new RSAPKCS1SignatureDeformatter(RSAKey);
+				sigDeformatter.SetHashAlgorithm("MD5");
+				is_valid = sigDeformatter.VerifySignature(hashed, signature);
 				return is_valid;
 			}
 			catch
